@@ -128,7 +128,7 @@ public class Manager : MonoBehaviour
 
 
         // Debugging rays
-        for (int i = 1; i < 360; i += 5)
+        for (int i = 5; i < 360; i += 5)
         {
             GameObject r = Instantiate(point);
             r.transform.parent = point.transform.parent;
@@ -219,8 +219,8 @@ public class Manager : MonoBehaviour
 
                 // The script must return an indexable pair of steering and torque; any failure,
                 // including a missing drive function, zeroes both and shows the exception.
-                carScript.steerAngle = result[0];
-                carScript.motorTorque = result[1];
+                carScript.steerAngle = (float)result[0];
+                carScript.motorTorque = (float)result[1];
             }
             catch (System.Exception exception)
             {
