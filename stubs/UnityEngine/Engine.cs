@@ -18,9 +18,12 @@ namespace UnityEngine
         public static void Frame()
         {
             List<MonoBehaviour> behaviours = objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components.OfType<MonoBehaviour>()).ToList();
-            foreach (MonoBehaviour behaviour in behaviours.Where(started.Add).ToList())
+            foreach (MonoBehaviour behaviour in behaviours)
             {
-                call(behaviour, "Start");
+                if (started.Add(behaviour))
+                {
+                    call(behaviour, "Start");
+                }
             }
             foreach (string message in new[] { "FixedUpdate", "Update", "LateUpdate" })
             {
@@ -101,7 +104,7 @@ namespace UnityEngine
     public class BoxCollider : Component
     {
         public Vector3 center;
-        public Vector3 size = new Vector3(1, 1, 1);
+        public Vector3 size;
     }
 
     public class WheelCollider : Component

@@ -78,7 +78,7 @@ namespace UnityEngine
     public class GameObject : Object
     {
         public string tag = "Untagged";
-        public Transform transform;
+        public Transform transform { get; internal set; }
         internal bool activeSelf = true;
         internal List<Component> components = new List<Component>();
 
