@@ -111,9 +111,11 @@ public class Manager : MonoBehaviour
 
         // Rankings
         ranks = new GameObject[scriptPaths.Length];
-        // The existing rank label is reused for first place, so a start with no scripts fails here
-        // when indexing ranks[0].
-        ranks[0] = rank;
+        // The existing rank label is reused for first place, when there is a car.
+        if (scriptPaths.Length > 0)
+        {
+            ranks[0] = rank;
+        }
         for (int i = 1; i < scriptPaths.Length; i++)
         {
             ranks[i] = Instantiate(rank);
@@ -124,7 +126,10 @@ public class Manager : MonoBehaviour
 
 
         // Camera
-        smoothFollow.target = scripts[0, 2].transform;
+        if (scriptPaths.Length > 0)
+        {
+            smoothFollow.target = scripts[0, 2].transform;
+        }
 
 
         // Debugging rays
@@ -157,7 +162,7 @@ public class Manager : MonoBehaviour
     private void FixedUpdate()
     {
         // Both bounds start at their extremes, so if no car is over a road this step no segment is
-        // despawned and, for the same reason, a new segment is generated.
+        // generated and, as spawnMax is then left unset, none is despawned.
         int spawnMax = int.MaxValue, despawn = int.MinValue;
 
         // Car
@@ -268,7 +273,7 @@ public class Manager : MonoBehaviour
 
         // At most one segment is removed per physics step, and only when the last car is more than
         // five segments past it.
-        if (spawnMax - 5 > int.Parse(roads[0].name))
+        if (spawnMax != int.MaxValue && spawnMax - 5 > int.Parse(roads[0].name))
         {
             Destroy(roads[0]);
             roads.RemoveAt(0);
@@ -361,7 +366,7 @@ public class Manager : MonoBehaviour
         }
 
         // Straight
-        for (int i = 0; i < Random.Range(1, 10); i++)
+        for (int i = 0, straights = Random.Range(1, 10); i < straights; i++)
         {
             if (direction == "forward")
             {

@@ -153,6 +153,11 @@ public class JobTests
         frames(1);
         Assert.DoesNotContain("1", roads());
         Assert.Contains("2", roads());
+        // no piece goes while no car is over a road, as when they fall at the start
+        int count = roads().Length;
+        cars()[0].transform.position = cars()[1].transform.position = new Vector3(0, 100, 60);
+        frames(1);
+        Assert.Equal(count, roads().Length);
     }
 
     [Fact]
