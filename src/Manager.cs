@@ -162,7 +162,7 @@ public class Manager : MonoBehaviour
     private void FixedUpdate()
     {
         // Both bounds start at their extremes, so if no car is over a road this step no segment is
-        // generated and, as spawnMax is then left unset, none is despawned.
+        // generated and, with spawnMax still at its extreme, none is despawned.
         int spawnMax = int.MaxValue, despawn = int.MinValue;
 
         // Car
