@@ -162,8 +162,8 @@ public class Manager : MonoBehaviour
     private void FixedUpdate()
     {
         // Both bounds start at their extremes, so if no car is over a road this step no segment is
-        // generated and, with spawnMax still at its extreme, none is despawned.
-        int spawnMax = int.MaxValue, despawn = int.MinValue;
+        // generated and, with lowestRoad still at its extreme, none is despawned.
+        int lowestRoad = int.MaxValue, highestRoad = int.MinValue;
 
         // Car
         for (int i = 0; i < scripts.GetLength(0); i++)
@@ -191,16 +191,14 @@ public class Manager : MonoBehaviour
                     scripts[i, 3] = int.Parse(hit.collider.name);
                 }
 
-                // Add new, get despawn
-                if (scripts[i, 3] < spawnMax)
+                // Lowest and highest segment held by any car on a road this step
+                if (scripts[i, 3] < lowestRoad)
                 {
-                    // spawnMax ends up as the lowest segment held by any car on a road this step,
-                    // and despawn as the highest, despite the names.
-                    spawnMax = (int)scripts[i, 3];
+                    lowestRoad = (int)scripts[i, 3];
                 }
-                if (scripts[i, 3] > despawn)
+                if (scripts[i, 3] > highestRoad)
                 {
-                    despawn = (int)scripts[i, 3];
+                    highestRoad = (int)scripts[i, 3];
                 }
             }
 
@@ -266,14 +264,14 @@ public class Manager : MonoBehaviour
         }
 
         // Add new and despawn old road segments
-        if (despawn + 10 > int.Parse(roads[roads.Count - 1].name))
+        if (highestRoad + 10 > int.Parse(roads[roads.Count - 1].name))
         {
             generateRoad();
         }
 
         // At most one segment is removed per physics step, and only when the last car is more than
         // five segments past it.
-        if (spawnMax != int.MaxValue && spawnMax - 5 > int.Parse(roads[0].name))
+        if (lowestRoad != int.MaxValue && lowestRoad - 5 > int.Parse(roads[0].name))
         {
             Destroy(roads[0]);
             roads.RemoveAt(0);
