@@ -182,13 +182,13 @@ public class Manager : MonoBehaviour
                     // added, which keeps the earlier arrivals ahead in the ranking.
                     for (int j = 0; j < scripts.GetLength(0); j++)
                     {
-                        if ((int)scripts[j, 3] == int.Parse(hit.collider.name))
+                        if ((int)scripts[j, 3] == number)
                         {
                             scripts[j, 3] += 0.01f;
                         }
                     }
 
-                    scripts[i, 3] = int.Parse(hit.collider.name);
+                    scripts[i, 3] = number;
                 }
 
                 // Lowest and highest segment held by any car on a road this step
