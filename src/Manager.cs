@@ -63,9 +63,7 @@ public class Manager : MonoBehaviour
             // scripts[x, 1] = script object
             scripts[i, 1] = engine.CreateScope();
 
-            dynamic script = scripts[i, 1];
-
-            engine.ExecuteFile(scriptPaths[i].ToString(), script);
+            engine.ExecuteFile(scriptPaths[i].ToString(), scripts[i, 1]);
         }
 
         // Output is redirected after all scripts have run, so prints during loading are not
@@ -278,7 +276,7 @@ public class Manager : MonoBehaviour
         }
 
         // Ranking
-        List<int> ranked = new List<int> { };
+        List<int> ranked = new List<int>();
 
         while (ranked.Count < scripts.GetLength(0))
         {
