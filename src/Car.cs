@@ -184,13 +184,13 @@ public class Car : MonoBehaviour
             // Each ray fills two slots, the hit point at 2 * (angle / 5) and the car position
             // right after it, so the line goes out and back. Angle 355 gives index 142 and 143,
             // the last pair of 144.
-            int index = (int) (angle /  2.5f) ;
+            int index = 2 * (angle / 5);
             // render will applay index 
             if (render)
             {
                 // The drawn end point is built from cos and sin of angle minus the car yaw,
                 // separately from the ray direction above.
-                points[index] = new Vector3(transform.position.x + Mathf.Cos((angle + -carRotation) *  Mathf.Deg2Rad) * raycastHit.distance, transform.position.y,  transform.position.z + Mathf.Sin((angle + -carRotation) *  Mathf.Deg2Rad) * raycastHit.distance);
+                points[index] = new Vector3(transform.position.x + Mathf.Cos((angle - carRotation) *  Mathf.Deg2Rad) * raycastHit.distance, transform.position.y,  transform.position.z + Mathf.Sin((angle - carRotation) *  Mathf.Deg2Rad) * raycastHit.distance);
             }
             else
             {
