@@ -249,7 +249,7 @@ public class Manager : MonoBehaviour
                     manual ? "Off" : "On", System.Math.Round(carScript.steerAngle, 2), System.Math.Round(velocity, 2), System.Math.Round(carScript.motorTorque, 2));
 
                 // Raycasts
-                for (int j = 0; j < 72; j++)
+                for (int j = 0; j < distances.Length; j++)
                 {
                     GameObject r = point.transform.parent.GetChild(j).gameObject;
                     r.GetComponent<Text>().text = string.Format("{0}", (int)distances[j]);
